@@ -111,28 +111,28 @@ public class SaSAppUpdateService
     /// </summary>
     public static async Task DownloadMainAppUpdate()
     {
-        var updateFilesDirPath = SaSAppService.GetLocalAppDirectoryPath(SaSAppE.MAIN);
+        var updateFilesDirPath = SaSAppService.GetLocalAppDirectoryPath(SaSAppE.Schule_als_Staat);
         if (!Directory.Exists(updateFilesDirPath))
         {
             Directory.CreateDirectory(updateFilesDirPath);
         }
 
-        var downloadedTempZipFileName = SaSAppService.GetTempZipFileName(SaSAppE.MAIN);
+        var downloadedTempZipFileName = SaSAppService.GetTempZipFileName(SaSAppE.Schule_als_Staat);
 
-        var allRelativeClientFilePathList = SaSAppService.GetAllLocalRelativeAppFilePaths(SaSAppE.MAIN);
+        var allRelativeClientFilePathList = SaSAppService.GetAllLocalRelativeAppFilePaths(SaSAppE.Schule_als_Staat);
 
         var zipExtractionDirectoryPath = Data.Data.GetSasUpdateDirectoryPath();
 
         // URL zur Update-API
-        var streamUpdateFilesApiUrl = "http://api.updates.example:5000/api/Update/StreamAppUpdateDateienAsync" + $"?app={(int)SaSAppE.MAIN}";
+        var streamUpdateFilesApiUrl = "http://api.updates.example:5000/api/Update/StreamAppUpdateDateienAsync" + $"?app={(int)SaSAppE.Schule_als_Staat}";
 
         var getPrepareUpdateStreamRequestDtoFunc = async (PrepareUpdateStreamRequestDto checkFilesForUpdateDto) =>
-            await SasApiClientProvider.Client.GetAppUpdateStreamRequestDtoAsync((int)SaSAppE.MAIN, checkFilesForUpdateDto);
+            await SasApiClientProvider.Client.GetAppUpdateStreamRequestDtoAsync((int)SaSAppE.Schule_als_Staat, checkFilesForUpdateDto);
 
         var getExpectedLengthInBytesFunc = async (UpdateStreamRequestDto updateStreamRequestDto) =>
-            await SasApiClientProvider.Client.GetTotalZipSizeForAppUpdateAsync((int)SaSAppE.MAIN, updateStreamRequestDto);
+            await SasApiClientProvider.Client.GetTotalZipSizeForAppUpdateAsync((int)SaSAppE.Schule_als_Staat, updateStreamRequestDto);
 
-        var updateInstructionDto = await SasApiClientProvider.Client.GetAppUpdateInstructionDtoAsync((int)SaSAppE.MAIN, allRelativeClientFilePathList);
+        var updateInstructionDto = await SasApiClientProvider.Client.GetAppUpdateInstructionDtoAsync((int)SaSAppE.Schule_als_Staat, allRelativeClientFilePathList);
 
         // Dateien eintragen und aktualisieren als Vorbereitung für Update
         await UpdateService.UpdateDateienInDirectoryAsync(

@@ -19,6 +19,15 @@ public class ApiException(string message, int statusCode, string response) : Exc
     public int StatusCode { get; } = statusCode;
 
     public string Response { get; } = response;
+
+    public static async Task ThrowIfNotSuccessAsync(HttpResponseMessage response)
+    {
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new ApiException($"Der Server antwortete mit dem Status {(int)response.StatusCode}",
+                (int)response.StatusCode, await response.Content.ReadAsStringAsync());
+        }
+    }
 }
 
 public class SasApiClient(HttpClient httpClient)
@@ -29,15 +38,41 @@ public class SasApiClient(HttpClient httpClient)
     public Task<bool> DoesSchulePasswordMatchAsync(int schulId, string passwort) =>
         SendAsync<bool>(HttpMethod.Post, $"api/Schule/DoesSchulePasswordMatch?schulId={schulId}", passwort);
 
+    public Task<bool> IsAppUpdateAvailableAsync(int app, IEnumerable<RelativeFilePathWithFileHashDto> relativeFilePathWithFileHashDtos) =>
+        SendAsync<bool>(HttpMethod.Post, $"api/Update/IsAppUpdateAvailable?app={app}", relativeFilePathWithFileHashDtos);
+
+    public Task<UpdateInstructionDto> GetAppUpdateInstructionDtoAsync(int app, IEnumerable<string> relativeClientFilePaths) =>
+        SendAsync<UpdateInstructionDto>(HttpMethod.Post, $"api/Update/GetAppUpdateInstructionDto?app={app}", relativeClientFilePaths);
+
+    public Task<UpdateStreamRequestDto> GetAppUpdateStreamRequestDtoAsync(int app, PrepareUpdateStreamRequestDto prepareUpdateStreamRequestDto) =>
+        SendAsync<UpdateStreamRequestDto>(HttpMethod.Post, $"api/Update/GetAppUpdateStreamRequestDto?app={app}", prepareUpdateStreamRequestDto);
+
+    public Task<long> GetTotalZipSizeForAppUpdateAsync(int app, UpdateStreamRequestDto updateStreamRequestDto) =>
+        SendAsync<long>(HttpMethod.Post, $"api/Update/GetTotalZipSizeForAppUpdate?app={app}", updateStreamRequestDto);
+
+    public Task<long> GetTotalZipSizeForAppDownloadAsync(int app) =>
+        SendAsync<long>(HttpMethod.Get, $"api/Update/GetTotalZipSizeForAppDownload?app={app}");
+
+    public Task<bool> IsModulUpdateAvailableAsync(int schulId, IEnumerable<RelativeFilePathWithFileHashDto> relativeFilePathWithFileHashDtos) =>
+        SendAsync<bool>(HttpMethod.Post, $"api/Update/IsModulUpdateAvailable?schulId={schulId}", relativeFilePathWithFileHashDtos);
+
+    public Task<UpdateInstructionDto> GetModulUpdateInstructionDtoAsync(int schulId, IEnumerable<string> relativeClientFilePaths) =>
+        SendAsync<UpdateInstructionDto>(HttpMethod.Post, $"api/Update/GetModulUpdateInstructionDto?schulId={schulId}", relativeClientFilePaths);
+
+    public Task<UpdateStreamRequestDto> GetModulUpdateStreamRequestDtoAsync(PrepareUpdateStreamRequestDto prepareUpdateStreamRequestDto) =>
+        SendAsync<UpdateStreamRequestDto>(HttpMethod.Post, "api/Update/GetModulUpdateStreamRequestDto", prepareUpdateStreamRequestDto);
+
+    public Task<long> GetTotalZipSizeForModuleUpdateAsync(UpdateStreamRequestDto updateStreamRequestDto) =>
+        SendAsync<long>(HttpMethod.Post, "api/Update/GetTotalZipSizeForModuleUpdate", updateStreamRequestDto);
+
+    public Task<long> GetTotalZipSizeForModuleDownloadAsync(int schulId) =>
+        SendAsync<long>(HttpMethod.Get, $"api/Update/GetTotalZipSizeForModuleDownload?schulId={schulId}");
+
     private async Task<T> SendAsync<T>(HttpMethod method, string url, object? body = null)
     {
         using var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
         using var response = await httpClient.SendAsync(request);
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new ApiException($"Der Server antwortete mit dem Status {(int)response.StatusCode}",
-                (int)response.StatusCode, await response.Content.ReadAsStringAsync());
-        }
+        await ApiException.ThrowIfNotSuccessAsync(response);
         return (await response.Content.ReadFromJsonAsync<T>())!;
     }
 }
