@@ -56,13 +56,13 @@ namespace Schule_als_Staat.Installer
             var selectedSchulId = SelectSchuleComboBox.GetSelectedSchulId();
             if (selectedSchulId == null)
             {
-                ErrorTextBlock.FehlerZeigen("Sie müssen eine Schule auswählen", isUserError: true);
+                ErrorTextBlock.FehlerZeigen("Sie müssen eine Schule auswählen", fade: true);
                 return;
             }
             var eingegebenesPasswort = PasswordTextBox.Text;
             if(string.IsNullOrWhiteSpace(eingegebenesPasswort))
             {
-                ErrorTextBlock.FehlerZeigen("Sie müssen ein Passwort eingeben", isUserError: true);
+                ErrorTextBlock.FehlerZeigen("Sie müssen ein Passwort eingeben", fade: true);
                 return;
             }
 
@@ -75,14 +75,14 @@ namespace Schule_als_Staat.Installer
                 var doesPasswordMatch = await SasApiClientProvider.Client.DoesSchulePasswordMatchAsync(validSchulId, eingegebenesPasswort);
                 if (!doesPasswordMatch)
                 {
-                    ErrorTextBlock.FehlerZeigen("Das eingegebene Passwort ist falsch", isUserError: true);
+                    ErrorTextBlock.FehlerZeigen("Das eingegebene Passwort ist falsch", fade: true);
                     return;
                 }
             }
             catch (ApiException ex)
             {
 
-                ErrorTextBlock.FehlerZeigen(ex, isUserError: true);
+                ErrorTextBlock.FehlerZeigen(ex, fade: true);
                 return;
             }
             finally
