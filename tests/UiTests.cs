@@ -178,7 +178,7 @@ public class UiTests
         await errorTextBlock.Fade(TimeSpan.FromMilliseconds(150));
         Assert.Equal(0, errorTextBlock.Opacity);
 
-        errorTextBlock.FehlerZeigen(new ApiException("Nicht gefunden", 404, "{\"message\": \"Vom Server\"}"));
+        errorTextBlock.FehlerZeigen(new ApiException("Nicht gefunden", "{\"message\": \"Vom Server\"}"));
         Assert.Equal(1, errorTextBlock.Opacity);
         Assert.Equal("Vom Server", errorTextBlock.Text);
         errorTextBlock.HideFehler();

@@ -14,10 +14,8 @@ public static class SasApiClientProvider
 /// <summary>
 /// Thrown when the server does not answer with success; Response is the body that it sent.
 /// </summary>
-public class ApiException(string message, int statusCode, string response) : Exception(message)
+public class ApiException(string message, string response) : Exception(message)
 {
-    public int StatusCode { get; } = statusCode;
-
     public string Response { get; } = response;
 
     public static async Task ThrowIfNotSuccessAsync(HttpResponseMessage response)
@@ -25,7 +23,7 @@ public class ApiException(string message, int statusCode, string response) : Exc
         if (!response.IsSuccessStatusCode)
         {
             throw new ApiException($"Der Server antwortete mit dem Status {(int)response.StatusCode}",
-                (int)response.StatusCode, await response.Content.ReadAsStringAsync());
+                await response.Content.ReadAsStringAsync());
         }
     }
 }
