@@ -34,7 +34,7 @@ public static class UpdateService
     public class OnDownloadProgressChangedEventArgs(long bytesDownloaded, long totalBytes) : EventArgs
     {
         /// <summary>
-        /// A fraction where 1 is complete; 0 while the total is unknown.
+        /// Ein Anteil, bei dem 1 fertig bedeutet; 0, solange die Gesamtgröße unbekannt ist.
         /// </summary>
         public double GetPercentage() => totalBytes == 0 ? 0 : (double)bytesDownloaded / totalBytes;
 
@@ -46,7 +46,7 @@ public static class UpdateService
     }
 
     /// <summary>
-    /// Gives the SHA-256 hash of each file, its relative path normalised to '/'.
+    /// Gibt den SHA-256-Hash jeder Datei, ihren relativen Pfad mit '/' normalisiert.
     /// </summary>
     public static async Task<List<RelativeFilePathWithFileHashDto>> GetDateiHashesVonRelativenNormalisiertenDateiPfadenAsync(
         string directoryPath, IEnumerable<string> relativeFilePaths)

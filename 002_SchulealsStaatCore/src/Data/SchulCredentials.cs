@@ -1,6 +1,6 @@
 namespace Schule_als_Staat.Core.Data;
 
 /// <summary>
-/// The stored credentials of the school; Passwort holds the encoded password.
+/// Die gespeicherten Zugangsdaten der Schule; Passwort enthält das verschlüsselte Passwort.
 /// </summary>
 public record SchulCredentials(int SchulId, string Passwort);
