@@ -1,3 +1,4 @@
+using System.Net;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -131,6 +132,37 @@ public class UiTests
         foreach (var shortCutPath in new[] { Data.GetSchuleAlsStaatSystemShortCutPath(), Data.GetSchuleAlsStaatDesktopShortCutPath() })
         {
             Assert.Contains($"Exec=\"{SaSAppService.GetLocalExecutableFilePath(SaSAppE.Schule_als_Staat)}\"", File.ReadAllText(shortCutPath));
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task ServerNichtErreichbar_ZeigtFehlerStattAbsturz()
+    {
+        var (_, login, comboBox) = await ZeigeHauptfensterAsync();
+        var proxy = (WebProxy)HttpClient.DefaultProxy;
+        var serverAdresse = proxy.Address;
+        proxy.Address = new Uri("http://127.0.0.1:1");
+        try
+        {
+            comboBox.SelectedIndex = 1;
+            Finde<TextBox>(login, "PasswordTextBox").Text = "Stadtpark2026";
+            Finde<Button>(login, "InstallButton").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            var errorTextBlock = Finde<ErrorTextBlock>(login, "ErrorTextBlock");
+            await WartenBisAsync(() => errorTextBlock.IsVisible);
+            Assert.Equal("Ein unerwarteter Fehler ist aufgetreten", errorTextBlock.Text);
+
+            var schulAuswahl = new SelectSchuleComboBoxUserControl();
+            new Window { Content = schulAuswahl }.Show();
+            var schulComboBox = Finde<ComboBox>(schulAuswahl, "SelectSchuleComboBox");
+            await WartenBisAsync(() => Equals(schulComboBox.SelectedItem, "Ein unerwarteter Fehler ist aufgetreten"));
+
+            var installUserControl = new InstallUserControl(1, "Stadtpark2026");
+            new Window { Content = installUserControl }.Show();
+            await WartenBisAsync(() => Finde<ErrorTextBlock>(installUserControl, "ErrorTextBlock").IsVisible);
+        }
+        finally
+        {
+            proxy.Address = serverAdresse;
         }
     }
 

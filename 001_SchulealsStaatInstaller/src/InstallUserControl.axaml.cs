@@ -61,6 +61,10 @@ namespace Schule_als_Staat.Installer
             {
                 ErrorTextBlock.FehlerZeigen(ex, fade: false);
             }
+            catch (Exception)
+            {
+                ErrorTextBlock.FehlerZeigen(fade: false);
+            }
         }
 
         private static string GetSudoCommand()

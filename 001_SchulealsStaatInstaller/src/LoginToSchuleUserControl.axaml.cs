@@ -85,6 +85,11 @@ namespace Schule_als_Staat.Installer
                 ErrorTextBlock.FehlerZeigen(ex, fade: true);
                 return;
             }
+            catch (Exception)
+            {
+                ErrorTextBlock.FehlerZeigen(fade: true);
+                return;
+            }
             finally
             {
                 LoadingAnimationOverlay.Hide();

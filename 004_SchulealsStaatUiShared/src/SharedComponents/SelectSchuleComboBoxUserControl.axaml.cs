@@ -44,7 +44,7 @@ public partial class SelectSchuleComboBoxUserControl : UserControl
         try
         {
             schulenList = (await SasApiClientProvider.Client.GetAllSchulenForBasicListDtoListAsync()).ToList();
-            // An empty list or an ApiException leaves a single message item with the box disabled.
+            // An empty list or a failed request leaves a single message item with the box disabled.
             if (schulenList.Count == 0)
             {
                 SelectSchuleComboBox.Items.Clear();
@@ -54,7 +54,7 @@ public partial class SelectSchuleComboBoxUserControl : UserControl
                 return;
             }
         }
-        catch (ApiException exception)
+        catch (Exception)
         {
             SelectSchuleComboBox.Items.Clear();
             SelectSchuleComboBox.Items.Add("Ein unerwarteter Fehler ist aufgetreten");
