@@ -78,8 +78,10 @@ namespace Schule_als_Staat.Installer
                 process!.StandardInput.WriteLine(password);
                 process.StandardInput.Close();
 
+                // Both streams are read at once, so a full error pipe cannot block sudo.
+                var errorOutputTask = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string errorOutput = process.StandardError.ReadToEnd();
+                string errorOutput = errorOutputTask.Result;
                 process.WaitForExit();
 
                 if (process.ExitCode == 0)
@@ -118,8 +120,8 @@ namespace Schule_als_Staat.Installer
                 };
 
                 using var process = Process.Start(psi);
-                // Trim drops the newline zenity prints after the entry.
-                string password = process!.StandardOutput.ReadToEnd().Trim();
+                // TrimEnd drops only the newline zenity prints after the entry.
+                string password = process!.StandardOutput.ReadToEnd().TrimEnd('\n');
                 process.WaitForExit();
 
                 return process.ExitCode == 0 ? password : null;

@@ -13,10 +13,17 @@ public static class ApiExceptionErrorMessageDeserializer
 
         if (apiExceptionResponse.Contains('{'))
         {
-            using JsonDocument doc = JsonDocument.Parse(apiExceptionResponse);
-            if (doc.RootElement.TryGetProperty("message", out JsonElement element))
+            try
             {
-                fehlermeldung = element.GetString();
+                using JsonDocument doc = JsonDocument.Parse(apiExceptionResponse);
+                if (doc.RootElement.TryGetProperty("message", out JsonElement element))
+                {
+                    fehlermeldung = element.GetString();
+                }
+            }
+            catch (JsonException)
+            {
+                // Kein JSON, etwa eine HTML-Fehlerseite: die allgemeine Fehlermeldung unten.
             }
         } else
         {

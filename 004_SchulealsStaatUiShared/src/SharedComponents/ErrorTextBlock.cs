@@ -18,6 +18,7 @@ namespace Schule_als_Staat.Ui.Shared.SharedComponents
     public class ErrorTextBlock : TextBlock
     {
         private readonly DispatcherTimer m_fadeTimer;
+        private int m_fehlerNummer;
 
         /// <summary>
         /// Initialisiert ein <see cref="ErrorTextBlock"/>
@@ -53,6 +54,7 @@ namespace Schule_als_Staat.Ui.Shared.SharedComponents
         public void FehlerZeigen(string message = "Ein unerwarteter Fehler ist aufgetreten", bool fade = true)
         {
             // Invalidiere alte Task
+            ++m_fehlerNummer;
             if (m_fadeTimer.IsEnabled)
             {
                 // Stopping here lets the Start below count the full 5 seconds again for the new
@@ -104,7 +106,9 @@ namespace Schule_als_Staat.Ui.Shared.SharedComponents
             var opacityDecrementPerTickInMs =
                 50 / duration.TotalMilliseconds;
 
-            while (this.Opacity != 0)
+            // A new message ends this fade, so it does not fade the new message too.
+            var fehlerNummer = m_fehlerNummer;
+            while (this.Opacity != 0 && fehlerNummer == m_fehlerNummer)
             {
                 var newOpacity = Opacity - opacityDecrementPerTickInMs;
 
