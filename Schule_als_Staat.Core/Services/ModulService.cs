@@ -55,7 +55,7 @@ public static class ModulService
 
     public static bool GetIsCustomStaatlicheInstitutionEinModul(CustomStaatlicheInstitutionE customStaatlicheInstitution)
     {
-        if ((int)customStaatlicheInstitution >= -6 && (int)customStaatlicheInstitution <= -3) return true;
+        if (customStaatlicheInstitution >= CustomStaatlicheInstitutionE.Warenlager && customStaatlicheInstitution <= CustomStaatlicheInstitutionE.Zollamt) return true;
 
         return false;
     }
@@ -69,11 +69,11 @@ public static class ModulService
     {
         List<string> modulfilePaths = [];
 
-        string modulDirectoryPath = Data.Data.GetLocalModuleDirectoryPath();
-        string[] allModulDirectories = Directory.GetDirectories(modulDirectoryPath);
-        foreach (string modulDirectoryPath1 in allModulDirectories)
+        string moduleDirectoryPath = Data.Data.GetLocalModuleDirectoryPath();
+        string[] allModulDirectories = Directory.GetDirectories(moduleDirectoryPath);
+        foreach (string modulDirectoryPath in allModulDirectories)
         {
-            modulfilePaths.AddRange(Directory.GetFiles(modulDirectoryPath1, "*", SearchOption.AllDirectories).Select(absoluteFilePath => Path.GetRelativePath(modulDirectoryPath, absoluteFilePath)).ToList());
+            modulfilePaths.AddRange(Directory.GetFiles(modulDirectoryPath, "*", SearchOption.AllDirectories).Select(absoluteFilePath => Path.GetRelativePath(moduleDirectoryPath, absoluteFilePath)).ToList());
         }
 
         return modulfilePaths;

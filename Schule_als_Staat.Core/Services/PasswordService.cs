@@ -26,7 +26,6 @@ public static class PasswordService
 
     public static bool VerifyPassword(string gegebenesPassword, string hashedPassword)
     {
-        var verify = BCrypt.Net.BCrypt.Verify(gegebenesPassword, hashedPassword);
-        return verify;
+        return BCrypt.Net.BCrypt.Verify(gegebenesPassword, hashedPassword);
     }
 }

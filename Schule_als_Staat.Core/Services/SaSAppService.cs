@@ -46,12 +46,12 @@ public static class SaSAppService
 
     public static void StartApp(SaSAppE saSAppE)
     {
-        ProcessStartInfo piUpdater = new ProcessStartInfo
+        ProcessStartInfo processStartInfo = new ProcessStartInfo
         {
             FileName = GetLocalExecutableFilePath(saSAppE),
             UseShellExecute = true
         };
-        Process.Start(piUpdater);
+        Process.Start(processStartInfo);
     }
 
     public static List<string> GetAllLocalRelativeAppFilePaths(SaSAppE app)
