@@ -31,7 +31,6 @@ public class MainAppUpdateStatus
     {
         var appUpdateStatus = await GetObjectFromJson() ?? new();
 
-        var filePath = Data.Data.GetSasUpdateStatusFilePath();
         appUpdateStatus.IsDownloaded = isDownloaded;
 
         await SaveObjectAsJson(appUpdateStatus);

@@ -96,7 +96,7 @@ public class ModulUpdateService
 
         var apiUrl = "http://api.updates.example:5000/api/Update/DownloadModuleAsync" + $"?schulId={_schulId}";
 
-        var expectedLengthInBytes = await ApiClient.SasApiClientProvider.Client.GetTotalZipSizeForModuleDownloadAsync(_schulId);
+        var expectedLengthInBytes = await SasApiClientProvider.Client.GetTotalZipSizeForModuleDownloadAsync(_schulId);
 
         await UpdateService.InstallDateienAsync(
             apiUrl: apiUrl,

@@ -78,7 +78,7 @@ public class SaSAppUpdateService
 
         var apiUrl = "http://api.updates.example:5000/api/Update/DownloadAppAsync" + $"?app={(int)_appE}";
 
-        var expectedLengthInBytes = await ApiClient.SasApiClientProvider.Client.GetTotalZipSizeForAppDownloadAsync((int)_appE);
+        var expectedLengthInBytes = await SasApiClientProvider.Client.GetTotalZipSizeForAppDownloadAsync((int)_appE);
 
         // Download und installieren
         await UpdateService.InstallDateienAsync(
