@@ -41,13 +41,13 @@ public partial class AppUpdateProgressbarUserControl : UserControl
             return;
         }
 
-        var totalBytes = e.GetMbTotal();
-        var downloadedBytes = e.GetMbDownloaded();
+        var totalMb = e.GetMbTotal();
+        var downloadedMb = e.GetMbDownloaded();
 
         // A total of 0 leaves the size text as it was, while the percentage and bar still update.
-        if (totalBytes != 0)
+        if (totalMb != 0)
         {
-            DownloadSizeTextBlock.Text = $"{downloadedBytes}MB / {totalBytes}MB";
+            DownloadSizeTextBlock.Text = $"{downloadedMb}MB / {totalMb}MB";
         }
 
         // The value is truncated, not rounded: 0.456 shows as "45%".

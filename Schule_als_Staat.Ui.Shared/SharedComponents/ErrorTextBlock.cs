@@ -103,14 +103,14 @@ namespace Schule_als_Staat.Ui.Shared.SharedComponents
         public async Task Fade(TimeSpan duration)
         {
             // Opacity step per 50 ms tick; for 3 seconds, 50 / 3000 ≈ 0.0167, so about 60 steps.
-            var opacityDecrementPerTickInMs =
+            var opacityDecrementPerTick =
                 50 / duration.TotalMilliseconds;
 
             // A new message ends this fade, so it does not fade the new message too.
             var fehlerNummer = m_fehlerNummer;
             while (this.Opacity != 0 && fehlerNummer == m_fehlerNummer)
             {
-                var newOpacity = Opacity - opacityDecrementPerTickInMs;
+                var newOpacity = Opacity - opacityDecrementPerTick;
 
                 // Clamps to exactly 0, since repeated subtraction rarely lands on 0 and the loop
                 // only ends there.

@@ -82,12 +82,12 @@ public partial class SelectSchuleComboBoxUserControl : UserControl
 
     public int? GetSelectedSchulId()
     {
-        var selectedValue = SelectSchuleComboBox.SelectedIndex;
+        var selectedIndex = SelectSchuleComboBox.SelectedIndex;
         // -1 means no selection and 0 the prompt or message; both give null.
-        if (selectedValue == -1) return null;
+        if (selectedIndex == -1) return null;
 
-        if (selectedValue == 0) return null;
+        if (selectedIndex == 0) return null;
 
-        return m_comboBoxIndexSchulenDict[selectedValue].Id;
+        return m_comboBoxIndexSchulenDict[selectedIndex].Id;
     }
 }
