@@ -29,13 +29,13 @@ public class ModulUpdateService
     /// </summary>
     public async Task<bool> IsModulUpdateAvailable()
     {
-        var localModulDirectoryPath = Data.Data.GetLocalModuleDirectoryPath();
-        if (!Directory.Exists(localModulDirectoryPath))
+        var localModuleDirectoryPath = Data.Data.GetLocalModuleDirectoryPath();
+        if (!Directory.Exists(localModuleDirectoryPath))
         {
-            Directory.CreateDirectory(localModulDirectoryPath);
+            Directory.CreateDirectory(localModuleDirectoryPath);
         }
         var allRelativeModulFilePaths = ModulService.GetAllModulRelativeFilePathsAsync();
-        var relativeFilePathWithFileHashDtos = await UpdateService.GetDateiHashesVonRelativenNormalisiertenDateiPfadenAsync(localModulDirectoryPath, allRelativeModulFilePaths);
+        var relativeFilePathWithFileHashDtos = await UpdateService.GetDateiHashesVonRelativenNormalisiertenDateiPfadenAsync(localModuleDirectoryPath, allRelativeModulFilePaths);
 
         return await SasApiClientProvider.Client.IsModulUpdateAvailableAsync(_schulId, relativeFilePathWithFileHashDtos);
     }

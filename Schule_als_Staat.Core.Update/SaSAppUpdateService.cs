@@ -44,8 +44,8 @@ public class SaSAppUpdateService
         var getUpdateInstructionDtoFunc = async (IEnumerable<string> clientFilePaths) =>
             await SasApiClientProvider.Client.GetAppUpdateInstructionDtoAsync((int)_appE, clientFilePaths);
 
-        var getPrepareUpdateStreamRequestDtoFunc = async (PrepareUpdateStreamRequestDto checkFilesForUpdateDto) =>
-            await SasApiClientProvider.Client.GetAppUpdateStreamRequestDtoAsync((int)_appE, checkFilesForUpdateDto);
+        var getPrepareUpdateStreamRequestDtoFunc = async (PrepareUpdateStreamRequestDto prepareUpdateStreamRequestDto) =>
+            await SasApiClientProvider.Client.GetAppUpdateStreamRequestDtoAsync((int)_appE, prepareUpdateStreamRequestDto);
 
         var getExpectedLengthInBytesFunc = async (UpdateStreamRequestDto updateStreamRequestDto) =>
             await SasApiClientProvider.Client.GetTotalZipSizeForAppUpdateAsync((int)_appE, updateStreamRequestDto);
@@ -126,8 +126,8 @@ public class SaSAppUpdateService
         // URL zur Update-API
         var streamUpdateFilesApiUrl = "http://api.updates.example:5000/api/Update/StreamAppUpdateDateienAsync" + $"?app={(int)SaSAppE.Schule_als_Staat}";
 
-        var getPrepareUpdateStreamRequestDtoFunc = async (PrepareUpdateStreamRequestDto checkFilesForUpdateDto) =>
-            await SasApiClientProvider.Client.GetAppUpdateStreamRequestDtoAsync((int)SaSAppE.Schule_als_Staat, checkFilesForUpdateDto);
+        var getPrepareUpdateStreamRequestDtoFunc = async (PrepareUpdateStreamRequestDto prepareUpdateStreamRequestDto) =>
+            await SasApiClientProvider.Client.GetAppUpdateStreamRequestDtoAsync((int)SaSAppE.Schule_als_Staat, prepareUpdateStreamRequestDto);
 
         var getExpectedLengthInBytesFunc = async (UpdateStreamRequestDto updateStreamRequestDto) =>
             await SasApiClientProvider.Client.GetTotalZipSizeForAppUpdateAsync((int)SaSAppE.Schule_als_Staat, updateStreamRequestDto);
